@@ -9,7 +9,7 @@ namespace ServicoDeAgendamento
 {
     public partial class WebForm1 : System.Web.UI.Page
     {
-        private static string connectionString = "Data Source=servidor.example\\sqlexpress;Initial Catalog=teste;User ID=sa;Password=<password>;";
+        private static string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["teste"].ConnectionString;
 
         protected void Page_Load(object sender, EventArgs e)
         {
