@@ -31,7 +31,10 @@ namespace ServicoDeAgendamento
         #region Insere
         public void btConfirmar_Click(object sender, EventArgs e)
         {
-            insere();
+            if (verificaExisteData() && !verificarExisteHora())
+                ExibirMensagem("Horário indisponível");
+            else
+                insere();
         }
 
         public bool insere()

@@ -50,3 +50,11 @@ def test_failed_insert_shows_the_database_error():
     assert 'SqlException' in status
     assert 'Conversion failed when converting date and/or time from character string.' in status
     assert "alert('Não foi possível inserir')" in answer
+
+
+def test_hours_that_clash_with_a_booking_on_that_date_are_refused():
+    assert row('01/10/2027', '14:00', '15:00') in post('10/01/2027', '14:00', '15:00')
+    answer = post('10/01/2027', '14:30', '14:45')
+    assert "alert('Horário indisponível')" in answer
+    assert row('01/10/2027', '14:30', '14:45') not in answer and row('01/10/2027', '14:30', '14:45') not in get()
+    assert row('01/10/2027', '15:30', '16:00') in post('10/01/2027', '15:30', '16:00')
