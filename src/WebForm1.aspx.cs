@@ -67,22 +67,25 @@ namespace ServicoDeAgendamento
 
                 SqlConnection conexao = new SqlConnection(connectionString);
                  
-                SqlCommand dadosInserido = conexao.CreateCommand();
+                using (conexao)
+                {
+                    SqlCommand dadosInserido = conexao.CreateCommand();
 
-                // The SQL Server converts the text with style 103 (dd/mm/yyyy), so the date box
-                // must hold day/month/year. The time boxes are converted the same way.
-                dadosInserido.CommandText = @"INSERT INTO AGENDAMENTO_SERVICO (HORA_INICIAL, HORA_FINAL, DATA) 
+                    // The SQL Server converts the text with style 103 (dd/mm/yyyy), so the date box
+                    // must hold day/month/year. The time boxes are converted the same way.
+                    dadosInserido.CommandText = @"INSERT INTO AGENDAMENTO_SERVICO (HORA_INICIAL, HORA_FINAL, DATA) 
                                         VALUES (CONVERT(DATETIME,@horaInicio,103), CONVERT (DATETIME,@horaFinal,103), CONVERT(DATETIME,@data,103))";
-                // A null value becomes an empty string so the parameter is always sent with a
-                // value.
-                dadosInserido.Parameters.AddWithValue("@horaInicio", (object)p_horaInicio ?? string.Empty);
-                dadosInserido.Parameters.AddWithValue("@horaFinal", (object)p_horaFinal ?? string.Empty);
-                dadosInserido.Parameters.AddWithValue("@data", (object)p_data ?? string.Empty);
+                    // A null value becomes an empty string so the parameter is always sent with a
+                    // value.
+                    dadosInserido.Parameters.AddWithValue("@horaInicio", (object)p_horaInicio ?? string.Empty);
+                    dadosInserido.Parameters.AddWithValue("@horaFinal", (object)p_horaFinal ?? string.Empty);
+                    dadosInserido.Parameters.AddWithValue("@data", (object)p_data ?? string.Empty);
 
-                conexao.Open();
-                dadosInserido.ExecuteNonQuery();
+                    conexao.Open();
+                    dadosInserido.ExecuteNonQuery();
 
-                return true;
+                    return true;
+                }
             }
             catch (SqlException e)
             {
@@ -133,10 +136,11 @@ namespace ServicoDeAgendamento
         {
             DateTime horaInicial = System.DateTime.Now;
             DateTime horaFinal = System.DateTime.Now;
-            // These parse with the server's current culture. Text that will not parse throws
-            // FormatException, which the SqlException handler below does not catch.
-            DateTime horaInicialInserida = Convert.ToDateTime(tbHoraInicial.Text);
-            DateTime horaFinalInserida = Convert.ToDateTime(tbHoraFinal.Text);
+            // These parse with the server's current culture. Text that will not parse is left to
+            // the insert, whose database error is shown.
+            DateTime horaInicialInserida, horaFinalInserida;
+            if (!DateTime.TryParse(tbHoraInicial.Text, out horaInicialInserida) || !DateTime.TryParse(tbHoraFinal.Text, out horaFinalInserida))
+                return true;
 
             // buscar hora no banco
 
@@ -151,12 +155,14 @@ namespace ServicoDeAgendamento
 
                    if (ler.HasRows)
                        {
-                           // Each row overwrites the pair, so only the last row read for that date
-                           // is compared. With no rows, both values stay at the current time.
+                           // The first row read for that date whose hours cross the new range is
+                           // compared, else the last row. With no rows, both values stay at the current time.
                            while (ler.Read())
                               {
                                  horaInicial =  Convert.ToDateTime(ler["hora_inicial"]);
                                horaFinal = Convert.ToDateTime(ler["hora_final"]);
+                               if (horaInicialInserida.TimeOfDay < horaFinal.TimeOfDay && horaFinalInserida.TimeOfDay > horaInicial.TimeOfDay)
+                                   break;
                               }
                        }
 
@@ -167,6 +173,7 @@ namespace ServicoDeAgendamento
              catch (SqlException e)
                {
                     lbStatus.Text = e.ToString(); // Apresenta o erro do banco
+                    return false;
                }
  
 
@@ -178,9 +185,8 @@ namespace ServicoDeAgendamento
            TimeSpan t4 = TimeSpan.Parse(horaFinal.ToString("HH:mm"));
                                 
 
-            // True when the new range starts before the stored start and ends at or after the
-            // stored end.
-            if((t1<t3) && (t2>=t4))
+            // True when the new range starts before the stored start and ends at or before it.
+            if((t1<t3) && (t2<=t3))
               return true;
 
             // True when the new range starts after the stored end.

@@ -58,3 +58,7 @@ def test_hours_that_clash_with_a_booking_on_that_date_are_refused():
     assert "alert('Horário indisponível')" in answer
     assert row('01/10/2027', '14:30', '14:45') not in answer and row('01/10/2027', '14:30', '14:45') not in get()
     assert row('01/10/2027', '15:30', '16:00') in post('10/01/2027', '15:30', '16:00')
+    assert "alert('Horário indisponível')" in post('10/01/2027', '13:00', '16:00')  # encloses 14:00-15:00
+    assert "alert('Horário indisponível')" in post('10/01/2027', '14:15', '14:45')  # clashes with a booking read before the last
+    assert row('01/10/2027', '12:00', '14:00') in post('10/01/2027', '12:00', '14:00')
+    assert "alert('Não foi possível inserir')" in post('10/01/2027', 'abc', '15:00')
