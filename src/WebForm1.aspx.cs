@@ -39,7 +39,7 @@ namespace ServicoDeAgendamento
 
         public bool insere()
         {
-            if (insereBanco(tbHoraInicial.Text, tbHoraFinal.Text, tbData.Text) == true)
+            if (insereBanco(tbHoraInicial.Text, tbHoraFinal.Text, tbData.Text))
             {
                 // The grid is rebound only after a successful insert.
                 carregaGridAgendamento();                                                   // Carrega grid de Agendamento
@@ -77,9 +77,9 @@ namespace ServicoDeAgendamento
                                         VALUES (CONVERT(DATETIME,@horaInicio,103), CONVERT (DATETIME,@horaFinal,103), CONVERT(DATETIME,@data,103))";
                     // A null value becomes an empty string so the parameter is always sent with a
                     // value.
-                    dadosInserido.Parameters.AddWithValue("@horaInicio", (object)p_horaInicio ?? string.Empty);
-                    dadosInserido.Parameters.AddWithValue("@horaFinal", (object)p_horaFinal ?? string.Empty);
-                    dadosInserido.Parameters.AddWithValue("@data", (object)p_data ?? string.Empty);
+                    dadosInserido.Parameters.AddWithValue("@horaInicio", p_horaInicio ?? string.Empty);
+                    dadosInserido.Parameters.AddWithValue("@horaFinal", p_horaFinal ?? string.Empty);
+                    dadosInserido.Parameters.AddWithValue("@data", p_data ?? string.Empty);
 
                     conexao.Open();
                     dadosInserido.ExecuteNonQuery();
