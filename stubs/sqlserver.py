@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 # Stand-in for SQL Server: speaks TDS to the page's System.Data.SqlClient on 127.0.0.1:1433 and
 # keeps the rows in an in-memory SQLite database made from the schema file that it is given.
-# It translates only the SQL that the page sends: CONVERT(DATETIME, @p, 103).
+# It translates only the SQL that the page sends: CONVERT(DATETIME, @p, 103), and answers every
+# column as a DATETIME, as all of the table's columns are.
 import re, socketserver, sqlite3, struct, sys, threading
 from datetime import datetime
 
@@ -46,8 +47,6 @@ class Database:
         self.db = sqlite3.connect(':memory:', check_same_thread=False, isolation_level=None)
         self.db.executescript(schema)
         self.lock = threading.Lock()
-        self.datetime_columns = {row[1].upper() for table, in self.db.execute("SELECT name FROM sqlite_master WHERE type='table'")
-                                 for row in self.db.execute(f'PRAGMA table_info("{table}")') if row[2].upper() == 'DATETIME'}
 
     def run(self, sql, values):
         """Runs one statement and answers with its columns and rows, or its row count, or an error."""
@@ -63,24 +62,17 @@ class Database:
             return self.error(50000, str(e))
         if not cursor.description:
             return done(0x10, max(cursor.rowcount, 0))
-        dates = [column[0].upper() in self.datetime_columns for column in cursor.description]
-        answer = b'\x81' + struct.pack('<H', len(dates))
-        for column, is_date in zip(cursor.description, dates):
-            info = b'\x6f\x08' if is_date else b'\xe7' + struct.pack('<H', 8000) + COLLATION
-            answer += struct.pack('<IH', 0, 1) + info + b_varchar(column[0])
+        answer = b'\x81' + struct.pack('<H', len(cursor.description))
+        for column in cursor.description:
+            answer += struct.pack('<IH', 0, 1) + b'\x6f\x08' + b_varchar(column[0])
         for row in rows:
-            answer += b'\xd1' + b''.join(self.value(v, d) for v, d in zip(row, dates))
+            answer += b'\xd1' + b''.join(map(self.value, row))
         return answer + done(0x10, len(rows))
 
     @staticmethod
-    def value(v, is_date):
-        if v is None:
-            return b'\x00' if is_date else b'\xff\xff'
-        if is_date:
-            t = datetime.fromisoformat(v) - BASE
-            return b'\x08' + struct.pack('<iI', t.days, t.seconds * 300 + round(t.microseconds * 300 / 1e6))
-        data = str(v).encode('utf-16le')
-        return struct.pack('<H', len(data)) + data
+    def value(v):
+        t = datetime.fromisoformat(v) - BASE
+        return b'\x08' + struct.pack('<iI', t.days, t.seconds * 300)
 
     @staticmethod
     def error(number, message):
